@@ -1,0 +1,14 @@
+namespace PasswordManagement.Interfaces
+{
+    public enum Command
+    {
+        ChangePassword,
+        CreateResource,
+        CreateUser,
+        DeleteResource,
+        DeleteUser,
+        GetPasswordForUser,
+        GetVersion,
+        SetErlangHome
+    }
+}
