@@ -42,9 +42,9 @@ namespace PasswordManagement.Client
                     var errorText = new StringBuilder(2048);
                     var providerName = new StringBuilder(2048);
                     uint nativeErrorCode = 0;
-                    errorCode = NativeMethods.WNetGetLastError(ref nativeErrorCode, errorText, errorText.Capacity, providerName, providerName.Capacity);
+                    var lastErrorResult = NativeMethods.WNetGetLastError(ref nativeErrorCode, errorText, errorText.Capacity, providerName, providerName.Capacity);
 
-                    HandleErrorCode(errorCode, "WNetGetLastError", logOnly);
+                    HandleErrorCode(lastErrorResult, "WNetGetLastError", logOnly);
 
                     var wNetException = new WNetException(nativeErrorCode, errorText.ToString(), providerName.ToString());
                     _log.ErrorException("{function} returned {error}", wNetException, functionName, errorCode);
