@@ -331,13 +331,15 @@ namespace PasswordManagement.Client
 
             // Check for local machine alternatives
             if (testValue != "." && testValue != "localhost" &&
-                !testValue.StartsWith(Environment.MachineName, StringComparison.CurrentCultureIgnoreCase))
+                !testValue.Equals(Environment.MachineName, StringComparison.CurrentCultureIgnoreCase) &&
+                !testValue.StartsWith(Environment.MachineName + ".", StringComparison.CurrentCultureIgnoreCase))
             {
                 return false;
             }
 
             return currentValue == "." || currentValue == "localhost" ||
-                   currentValue.StartsWith(Environment.MachineName, StringComparison.CurrentCultureIgnoreCase);
+                   currentValue.Equals(Environment.MachineName, StringComparison.CurrentCultureIgnoreCase) ||
+                   currentValue.StartsWith(Environment.MachineName + ".", StringComparison.CurrentCultureIgnoreCase);
         }
 
         private string SendToServer(Command command, Target target, params object[] args)

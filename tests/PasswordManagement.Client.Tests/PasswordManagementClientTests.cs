@@ -57,6 +57,9 @@ namespace PasswordManagement.Client.Tests
             Assert.True(TestClient.Equivalent(Environment.MachineName.ToLowerInvariant(), "."));
             Assert.False(TestClient.Equivalent("other-" + Environment.MachineName, "."));
             Assert.False(TestClient.Equivalent(".", "other-" + Environment.MachineName));
+            Assert.True(TestClient.Equivalent(Environment.MachineName + ".example.com", "."));
+            Assert.False(TestClient.Equivalent(Environment.MachineName + "2", "."));
+            Assert.False(TestClient.Equivalent(".", Environment.MachineName + "2"));
         }
 
         [Fact]
