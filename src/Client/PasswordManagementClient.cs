@@ -187,7 +187,7 @@ namespace PasswordManagement.Client
             // Send instruction to server process
             try
             {
-                var response = SendToServer(Command.GetVersion, (Target) (-1));
+                var response = SendToServer(Command.GetVersion, Target.None);
                 var results = response.Split(Constants.DELIMITER.ToCharArray());
 
                 displayName = results[0];
@@ -204,7 +204,7 @@ namespace PasswordManagement.Client
         {
             try
             {
-                SendToServer(Command.SetErlangHome, (Target) (-1), value);
+                SendToServer(Command.SetErlangHome, Target.None, value);
             }
             catch (Exception ex)
             {
