@@ -231,7 +231,7 @@ namespace PasswordManagement.Client
             }
 
             // Verify valid IP
-            if (IPAddress.TryParse(serverName, out var address))
+            if (IPAddress.TryParse(serverName, out _))
             {
                 // It's a IP, but also could be an internal loop back (127.0.0.1)
                 if (serverName == "127.0.0.1" || serverName == "::1")
