@@ -1,14 +1,14 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Text;
-using ILog = PasswordManagement.Client.Logging.ILog;
+using PasswordManagement.Client.Logging;
 
 namespace PasswordManagement.Client
 {
     [ExcludeFromCodeCoverage]
     internal class NullSession : IDisposable
     {
-        private readonly ILog _log = PasswordManagement.Client.Logging.LogProvider.GetCurrentClassLogger();
+        private readonly ILog _log = LogProvider.GetCurrentClassLogger();
         private readonly string _serverName;
 
         public NullSession(string serverName)

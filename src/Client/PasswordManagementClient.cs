@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using PasswordManagement.Client.Logging;
 using PasswordManagement.Client.Properties;
 using PasswordManagement.Interfaces;
-using ILog = PasswordManagement.Client.Logging.ILog;
 
 namespace PasswordManagement.Client
 {
